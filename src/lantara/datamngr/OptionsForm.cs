@@ -5,7 +5,6 @@ using System.Data.OleDb;
 
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
-using Teigha.Runtime;
 namespace lantara.datamngr {
     /// <summary>
     /// Settings dialog for the data manager. The sPage argument decides which tabs stay; every load

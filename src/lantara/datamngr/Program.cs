@@ -12,8 +12,15 @@ namespace lantara.datamngr {
     /// These are host commands for the data manager. The instance field m_bStarted is per command
     /// class instance.
     /// </summary>
-    public class Program {
+    public class Program : IExtensionApplication {
         private bool m_bStarted = false;
+
+        public void Initialize() {
+            InitDm();
+        }
+        public void Terminate() {
+            DisposeDm();
+        }
 
         [CommandMethod("eakl_datam_connect")]
         public void dataManConnect() {

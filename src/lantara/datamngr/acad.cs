@@ -3,7 +3,6 @@ using Bricscad.EditorInput;
 using Bricscad.Runtime;
 using BricscadApp;
 using BricscadDb;
-using modulecore;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1366,12 +1366,13 @@ namespace lantara.datamngr
 			if (dm.IsValueVar(strText)) return false;
 			// An unchanged value returns true without opening the object for write.
 			if (CAttrib.GetText(att) == strText) return true;
+			string strOld = att.TextString;
 			bool bRet = SetAttributeText(att, ref strText, att.Justify);
 			AttributeDefinition attDef = att as AttributeDefinition;
 			// For a definition, the owner block record's handle is what gets reported as the
 			// changed object.
 			if (attDef != null && attDef.Database != null)
-				dbUtil.ChangedField(acad.GetFileName(attDef.Database), acad.ObjectId2Handle(att.OwnerId), attDef.Tag, att.TextString, strText);
+				dbUtil.ChangedField(acad.GetFileName(attDef.Database), acad.ObjectId2Handle(att.OwnerId), attDef.Tag, strOld, strText);
 
 			return bRet;
 		}
@@ -2683,7 +2684,7 @@ namespace lantara.datamngr
 			pScanInfo.ReadBlockRef = false;
 			pScanInfo.ReadDynamicBlocks = true;
 
-			GetAttributes(acad.CurrentDB, pScanInfo, ref pAttribList);
+			GetAttributes(pDwgDB, pScanInfo, ref pAttribList);
 			return pAttribList;
 		}
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace GridViewExtensions
+{
+	/// <summary>
+	/// Arguments of GridFilterEventHandler. The filter factory raises it without data.
+	/// </summary>
+	public class GridFilterEventArgs : EventArgs
+	{
+	}
+}

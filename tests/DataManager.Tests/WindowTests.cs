@@ -1,0 +1,202 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Teigha.DatabaseServices;
+using Teigha.Geometry;
+using Xunit;
+
+namespace lantara.datamngr.Tests
+{
+	/// <summary>
+	/// Jobs 4, 5, 8 and 10, driving the data manager window on the example drawing.
+	/// </summary>
+	public class WindowTests
+	{
+		[Fact]
+		public void ReadFillsRowsFromModelSpaceLayoutsXrefsAndDynamicBlocks()
+		{
+			Ui.Run(() =>
+			{
+				string sMain = Cad.OpenExample().Name;
+				dman.dmForm f = Cad.Window();
+				string sOther = Cad.CopyOther();
+				Assert.Equal(new long[] { 0x61, 0x64, 0x67, 0x6A, 0x70, 0x40 }.OrderBy(l => l),
+					f.dgvData.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => su.String2Long(dm.GetCellValue(r, dbUtil.DmColumnHandle))).OrderBy(l => l));
+				Assert.Equal("D1", dm.GetCellValue(Cad.Row(f, 0x61), "ATT:NAME"));
+				Assert.Equal("Layout1", dm.GetCellValue(Cad.Row(f, 0x70), "Layout"));
+				Assert.Equal("80", dm.GetCellValue(Cad.Row(f, 0x6A), "ATT:Size"));
+				Assert.Equal(sMain + "|plan", dm.GetCellValue(Cad.Row(f, 0x40), "DWG"));
+				Assert.Equal("PLAN|DOOR", dm.GetCellValue(Cad.Row(f, 0x40), "BlockName"));
+				Assert.Equal("P1", dm.GetCellValue(Cad.Row(f, 0x40), "ATT:NAME"));
+				Assert.Equal(acad.FormulaLayer, f.dgvData.Columns["Layer"].Tag);
+				Assert.Equal(4, CAttrib.Formula2AllowedValuesCount(f.dgvData.Columns["ATT:Size"].Tag as string));
+				Assert.Equal("NAME", dm.Column2TagName(f.dgvData.Columns["ATT:NAME"]));
+				Assert.False(f.dgvData.Columns[dbUtil.DmColumnHandle].Visible);
+
+				f.tbBlockMask.Text = "NOPE*";
+				f.butRead.PerformClick();
+				Assert.Equal(0, f.dtData.Rows.Count);
+
+				// Another drawing is read in the background and shows the external-drawings button.
+				f.tbBlockMask.Text = "*";
+				f.AddDrawings(new[] { sOther });
+				System.IO.File.WriteAllLines("/tmp/work/rows.txt", f.dgvData.Rows.Cast<DataGridViewRow>().Select(r => dm.GetDwgPath(r) + " " + dm.GetCellValue(r, "Handle")).Concat(new[]{"other=" + sOther}));
+				Assert.Equal("P1", dm.GetCellValue(f.dgvData.Rows.Cast<DataGridViewRow>().Single(r => dm.GetDwgPath(r) == sOther), "ATT:NAME"));
+				Assert.True(f.VisibleButExternalDwg);
+				acad.ExtDwgClear();
+				Assert.False(f.VisibleButExternalDwg);
+			});
+		}
+
+		[Fact]
+		public void WriteSendsEditedValuesAndNewRowsToTheActiveAndABackgroundDrawing()
+		{
+			Ui.Run(() =>
+			{
+				Database db = Cad.OpenExample().Database;
+				string sOther = Cad.CopyOther();
+				dman.dmForm f = Cad.Window();
+				f.AddDrawings(new[] { sOther });
+				Option.SetLast("NoConfirmExternalSaving", true);
+				Option.DwgVersion = DwgVersion.AC1021;
+				try
+				{
+					Cad.Row(f, 0x61).Cells["ATT:WIDTH"].Value = "950";
+					Cad.Row(f, 0x61).Cells["Scale"].Value = "2";
+					Cad.Row(f, 0x64).Cells["Layer"].Value = "ROOMS";
+					Cad.Row(f, 0x6A).Cells["BlockName"].Value = "VALVE2";
+					f.dgvData.Rows.Cast<DataGridViewRow>().First(r => dm.GetDwgPath(r) == sOther).Cells["ATT:NAME"].Value = "P2";
+					DataRow dr = f.dtData.NewRow();
+					dr["DWG"] = db.Filename;
+					dr["Layout"] = "Model";
+					dr["BlockName"] = "DOOR";
+					dr["PointOrigin_X"] = "7000";
+					dr["ATT:NAME"] = "N1";
+					f.dtData.Rows.Add(dr);
+					string sQuestion = null;
+					Ui.AnswerMessage("Yes", s => sQuestion = s);
+					f.butWrite.PerformClick();
+					Assert.Equal(string.Format(gc.S("Insert_new_rows_1"), 1), sQuestion);
+				}
+				finally
+				{
+					Option.SetLast("NoConfirmExternalSaving", false);
+				}
+				Assert.Equal("950", Cad.Att(db, 0x61, "WIDTH"));
+				Assert.Equal(new Scale3d(2), Cad.Get<BlockReference>(db, 0x61).ScaleFactors);
+				Assert.Equal("ROOMS", Cad.Get<BlockReference>(db, 0x64).Layer);
+				Assert.Equal("VALVE2", Cad.Get<BlockReference>(db, 0x6A).Name);
+				CBlock pNew = acadUtil.GetBlocks(db, new CScanDbInfo("DOOR") { ReadAtrib = true }).Single(b => b.pointOrigin.X == 7000);
+				Assert.Equal("N1", pNew.pAtribList.Single(a => a.tag == "NAME").textString);
+				Assert.Equal(pNew.handle, su.String2Long(dm.GetCellValue(f.dgvData.Rows.Cast<DataGridViewRow>().First(r => dm.GetCellValue(r, "ATT:NAME") == "N1"), dbUtil.DmColumnHandle)));
+
+				// The background drawing was saved in the chosen version.
+				Database other = Cad.Read(sOther);
+				Assert.Equal("P2", Cad.Att(other, 0x40, "NAME"));
+				Assert.Equal(DwgVersion.AC1021, other.OriginalFileVersion);
+			});
+		}
+
+		[Fact]
+		public void SelectSendsTheChosenHandlesAndPickChoosesThePickedRows()
+		{
+			Ui.Run(() =>
+			{
+				Cad.OpenExample();
+				dman.dmForm f = Cad.Window();
+				Cad.Choose(f, 0x61, 0x64);
+				f.butSelect.PerformClick();
+				Assert.Equal("Command: _SELECT (handent \"61\") (handent \"64\")  ", Cad.Log().Last());
+
+				f.dgvData.ClearSelection();
+				f.butPick.PerformClick();
+				Assert.Equal(new long[] { 0x61, 0x64, 0x67, 0x6A },
+					f.dgvData.SelectedCells.Cast<DataGridViewCell>().Select(c => su.String2Long(dm.GetCellValue(c.OwningRow, dbUtil.DmColumnHandle))).Distinct().OrderBy(l => l));
+			});
+		}
+
+		static double[] ZoomWindow(string sCommand)
+		{
+			string[] t = sCommand.Substring(sCommand.IndexOf("_W ") + 3).TrimEnd('\r').Split(' ', ',');
+			return t.Select(s => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+		}
+
+		[Fact]
+		public void ZoomGoesToModelSpaceALayoutAndAnXrefPerOption()
+		{
+			Ui.Run(() =>
+			{
+				Cad.OpenExample();
+				dman.dmForm f = Cad.Window();
+				Cad.Choose(f, 0x61);
+				f.butZoom.PerformClick();
+				string sZoom = Cad.LastLog("Command: ");
+				Assert.StartsWith("Command: _.TILEMODE 1\r_.ZOOM _W ", sZoom);
+				double[] w = ZoomWindow(sZoom);
+				Assert.True(w[0] < 1000 && w[2] > 1900 && w[1] < -100 && w[3] > 200);
+
+				Cad.Choose(f, 0x70);
+				f.butZoom.PerformClick();
+				Assert.StartsWith("Command: _.TILEMODE 0\r_.LAYOUT _S Layout1\r_.PSPACE _.ZOOM _W ", Cad.LastLog("Command: "));
+
+				// An entity of the xref, seen in the master: shifted by the xref's insertion point.
+				Cad.Choose(f, 0x40);
+				Option.SetGrid("ZoomXref", 0);
+				f.butZoom.PerformClick();
+				w = ZoomWindow(Cad.LastLog("Command: "));
+				Assert.True(w[1] < 5300 && w[3] > 5300);
+
+				// Asked: No zooms into the xref itself, Cancel does nothing.
+				Option.SetGrid("ZoomXref", 2);
+				int iLog = Cad.Log().Length;
+				Ui.AnswerMessage("Cancel");
+				f.butZoom.PerformClick();
+				Assert.Equal(iLog, Cad.Log().Length);
+				Ui.AnswerMessage("No");
+				f.butZoom.PerformClick();
+				Option.SetGrid("ZoomXref", 0);
+				Assert.EndsWith("plan.dwg", Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Name);
+				w = ZoomWindow(Cad.LastLog("Command: "));
+				Assert.True(w[1] < 300 && w[3] > 300);
+			});
+		}
+
+		[Fact]
+		public void ExternalDrawingsAreListedThenDiscardedOrSaved()
+		{
+			Ui.Run(() =>
+			{
+				Cad.OpenExample();
+				dman.dmForm f = Cad.Window();
+				string sOther = Cad.CopyOther();
+				f.AddDrawings(new[] { sOther });
+				Assert.True(f.VisibleButExternalDwg);
+				string sValue = "P7";
+				Assert.True(acadUtil.SetAttribute(sOther, 0x40, "NAME", ref sValue));
+
+				string sList = null;
+				Ui.AnswerMessage("Cancel", s => sList = s);
+				f.butExternalDwg.PerformClick();
+				Assert.Contains(sOther + "*", sList);
+				Assert.Contains(sOther + "*", acad.ExtDwgGetList());
+
+				// No discards the changes, after one more question.
+				Ui.AnswerEach(Ui.IsMessage, m => Ui.Click(m, "No"), m => Ui.Click(m, "Yes"));
+				f.butExternalDwg.PerformClick();
+				Assert.Empty(acad.ExtDwgGetList());
+				Assert.False(f.VisibleButExternalDwg);
+				Assert.Equal("P1", Cad.Att(Cad.Read(sOther), 0x40, "NAME"));
+
+				// Yes saves them, after the question for the changed drawing.
+				f.AddDrawings(new[] { sOther });
+				Assert.True(acadUtil.SetAttribute(sOther, 0x40, "NAME", ref sValue));
+				Ui.AnswerEach(Ui.IsMessage, m => Ui.Click(m, "Yes"), m => Ui.Click(m, "Yes"));
+				f.butExternalDwg.PerformClick();
+				Assert.Empty(acad.ExtDwgGetList());
+				Assert.Equal("P7", Cad.Att(Cad.Read(sOther), 0x40, "NAME"));
+			});
+		}
+	}
+}
