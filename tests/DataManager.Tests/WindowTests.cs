@@ -68,13 +68,15 @@ namespace lantara.datamngr.Tests
 					Cad.Row(f, 0x64).Cells["Layer"].Value = "ROOMS";
 					Cad.Row(f, 0x6A).Cells["BlockName"].Value = "VALVE2";
 					f.dgvData.Rows.Cast<DataGridViewRow>().First(r => dm.GetDwgPath(r) == sOther).Cells["ATT:NAME"].Value = "P2";
-					DataRow dr = f.dtData.NewRow();
-					dr["DWG"] = db.Filename;
-					dr["Layout"] = "Model";
-					dr["BlockName"] = "DOOR";
-					dr["PointOrigin_X"] = "7000";
-					dr["ATT:NAME"] = "N1";
-					f.dtData.Rows.Add(dr);
+					// A new row typed into the grid's last row gets the active drawing and model space.
+					f.dgvData.CurrentCell = f.dgvData.Rows[f.dgvData.NewRowIndex].Cells["BlockName"];
+					f.dgvData.BeginEdit(true);
+					f.dgvData.EditingControl.Text = "DOOR";
+					f.dgvData.EndEdit();
+					DataGridViewRow row = f.dgvData.CurrentRow;
+					row.Cells["PointOrigin_X"].Value = "7000";
+					row.Cells["ATT:NAME"].Value = "N1";
+					Assert.Equal(db.Filename, dm.GetDwgPath(row));
 					string sQuestion = null;
 					Ui.AnswerMessage("Yes", s => sQuestion = s);
 					f.butWrite.PerformClick();
@@ -96,6 +98,8 @@ namespace lantara.datamngr.Tests
 				Database other = Cad.Read(sOther);
 				Assert.Equal("P2", Cad.Att(other, 0x40, "NAME"));
 				Assert.Equal(DwgVersion.AC1021, other.OriginalFileVersion);
+				// Rows left as read are not written: the xref keeps its block name.
+				Assert.Equal("DOOR", Cad.Get<BlockReference>(Cad.Read(Path.Combine(Path.GetDirectoryName(db.Filename), "plan.dwg")), 0x40).Name);
 			});
 		}
 

@@ -125,9 +125,11 @@ namespace lantara.datamngr.dman {
         }
 
         /// <summary>
-        /// Binds the grid again, so that it shows the table's new columns too.
+        /// Binds the grid again, so that it shows the table's new columns too. The rows read count
+        /// as unchanged, so Write takes only the rows edited or added after.
         /// </summary>
         private void BindGrid() {
+            dtData.AcceptChanges();
             dgvData.DataSource = null;
             dgvData.DataSource = dtData;
         }
@@ -213,7 +215,7 @@ namespace lantara.datamngr.dman {
         }
 
         /// <summary>
-        /// Rows with a handle are written to their blocks; rows without one are inserted as new
+        /// Changed rows with a handle are written to their blocks; rows without one are inserted as new
         /// blocks, after a question unless NoConfirmWriteToDwg is set. Then everything is read
         /// again.
         /// </summary>
@@ -223,7 +225,8 @@ namespace lantara.datamngr.dman {
                 List<DataGridViewRow> listRows = new List<DataGridViewRow>();
                 DataTable dtNew = dtData.Clone();
                 foreach (DataGridViewRow row in dgvData.Rows) {
-                    if (row.IsNewRow)
+                    DataRowView drv = row.DataBoundItem as DataRowView;
+                    if (row.IsNewRow || drv == null || drv.Row.RowState == DataRowState.Unchanged)
                         continue;
                     if (su.String2Long(dm.GetCellValue(row, dbUtil.DmColumnHandle)) != 0) {
                         listRows.Add(row);
@@ -402,7 +405,8 @@ namespace lantara.datamngr.dman {
         /// <summary>
         /// Mono's grid adds an item to the bound table when its new row is entered, never commits
         /// it and throws when the row is left. There a table row is added instead, the current cell
-        /// moves onto it and it gets the default values (Mono raises no DefaultValuesNeeded).
+        /// moves onto it and it gets the default values (Mono raises no DefaultValuesNeeded). The
+        /// grid also enters its new row while it still follows a row added to an empty table.
         /// </summary>
         private class DmGridView : DataGridView {
             protected override void OnUserAddedRow(DataGridViewRowEventArgs e) {
@@ -411,8 +415,10 @@ namespace lantara.datamngr.dman {
                     return;
                 }
                 try {
-                    gc.DebugMsg("dmForm new row");
                     DataTable dt = (DataTable)DataSource;
+                    if (Rows.Count != dt.DefaultView.Count + 1)
+                        return;
+                    gc.DebugMsg("dmForm new row");
                     dt.Rows.Add(dt.NewRow());
                     CurrentCell = Rows[NewRowIndex - 1].Cells[CurrentCell.ColumnIndex];
                     OnDefaultValuesNeeded(new DataGridViewRowEventArgs(CurrentRow));
