@@ -115,7 +115,6 @@ namespace Teigha.DatabaseServices
 		}
 
 		public int NumberOfVertices => m_verts.Count;
-		public Point2d GetPoint2dAt(int index) => m_verts[index].Point;
 		public bool Closed { get => m_bClosed; set => m_bClosed = value; }
 		public double Thickness { get => m_dThickness; set => m_dThickness = value; }
 		public double Elevation { get => m_dElevation; set => m_dElevation = value; }
