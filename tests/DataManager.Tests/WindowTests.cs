@@ -42,7 +42,6 @@ namespace lantara.datamngr.Tests
 				// Another drawing is read in the background and shows the external-drawings button.
 				f.tbBlockMask.Text = "*";
 				f.AddDrawings(new[] { sOther });
-				System.IO.File.WriteAllLines("/tmp/work/rows.txt", f.dgvData.Rows.Cast<DataGridViewRow>().Select(r => dm.GetDwgPath(r) + " " + dm.GetCellValue(r, "Handle")).Concat(new[]{"other=" + sOther}));
 				Assert.Equal("P1", dm.GetCellValue(f.dgvData.Rows.Cast<DataGridViewRow>().Single(r => dm.GetDwgPath(r) == sOther), "ATT:NAME"));
 				Assert.True(f.VisibleButExternalDwg);
 				acad.ExtDwgClear();
