@@ -171,11 +171,16 @@ namespace lantara.datamngr.Tests
 		{
 			Ui.Run(() =>
 			{
-				Cad.OpenExample();
+				string sMain = Cad.OpenExample().Name;
+				string sPlan = Path.GetDirectoryName(sMain) + "\\plan.dwg";
 				dman.dmForm f = Cad.Window();
 				string sOther = Cad.CopyOther();
 				f.AddDrawings(new[] { sOther });
 				Assert.True(f.VisibleButExternalDwg);
+				// Each read finds the xref's drawing in the cache again.
+				f.butRead.PerformClick();
+				f.butRead.PerformClick();
+				Assert.Equal(new[] { sPlan, sOther }, acad.ExtDwgGetList());
 				string sValue = "P7";
 				Assert.True(acadUtil.SetAttribute(sOther, 0x40, "NAME", ref sValue));
 
@@ -199,6 +204,16 @@ namespace lantara.datamngr.Tests
 				f.butExternalDwg.PerformClick();
 				Assert.Empty(acad.ExtDwgGetList());
 				Assert.Equal("P7", Cad.Att(Cad.Read(sOther), 0x40, "NAME"));
+
+				// An edited xref row goes into the xref that the master holds, which is not saved from here.
+				string sPlanFile = File.ReadAllText(sPlan);
+				f.butRead.PerformClick();
+				f.dgvData.Rows.Cast<DataGridViewRow>().First(r => dm.GetDwgPath(r) == sMain + "|plan").Cells["ATT:NAME"].Value = "P9";
+				string sMessage = null;
+				Ui.Answer(Ui.IsMessage, m => { sMessage = Ui.MessageText(m); m.Close(); });
+				f.butWrite.PerformClick();
+				Assert.Equal(string.Format(gc.S("Save_opened_Xref_2"), sPlan, sPlan), sMessage);
+				Assert.Equal(sPlanFile, File.ReadAllText(sPlan));
 			});
 		}
 	}

@@ -234,6 +234,9 @@ namespace Teigha.DatabaseServices
 				try
 				{
 					x.ReadDwgFile(sFound, FileShare.ReadWrite, true, "");
+					// The CAD names an xref that it found in the host drawing's folder by that folder, "\" and its file name.
+					if (sFound != sPath && Path.GetDirectoryName(sFound) == sDir)
+						x.Filename = sDir + "\\" + Path.GetFileName(sFound);
 					btr.m_xrefDb = x;
 					btr.m_origin = x.Insbase;
 					db.m_xrefDbs.Add(x);
