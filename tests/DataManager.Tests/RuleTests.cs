@@ -75,8 +75,9 @@ namespace lantara.datamngr.Tests
 			Assert.True(new CAttrib("A", 0.0, EntType.Entity).isEmpty);
 			Assert.True(new CAttrib("A", "  ", EntType.Entity).isEmpty);
 			Assert.False(new CAttrib("A", "x", EntType.Entity).isEmpty);
-			// A float stored as Double fails the exact-type cast and counts as empty.
-			Assert.True(new CAttrib("A", 1.5f, CAttrib.StorageType.Double).isEmpty);
+			// Int16, Int64 and Single values are compared by value.
+			Assert.False(new CAttrib("A", 1.5f, EntType.Entity).isEmpty);
+			Assert.False(new CAttrib("A", 7L, EntType.Entity).isEmpty);
 			Assert.True(new CAttrib("Block.InsertX", "1", EntType.Entity).isReadOnly);
 			Assert.False(new CAttrib("Block.Layer", "0", EntType.Entity).isReadOnly);
 		}

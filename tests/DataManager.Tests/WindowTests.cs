@@ -131,7 +131,7 @@ namespace lantara.datamngr.Tests
 		{
 			Ui.Run(() =>
 			{
-				Cad.OpenExample();
+				Database db = Cad.OpenExample().Database;
 				dman.dmForm f = Cad.Window();
 				Cad.Choose(f, 0x61);
 				f.butZoom.PerformClick();
@@ -140,9 +140,15 @@ namespace lantara.datamngr.Tests
 				double[] w = ZoomWindow(sZoom);
 				Assert.True(w[0] < 1000 && w[2] > 1900 && w[1] < -100 && w[3] > 200);
 
+				// A layout name with a space is quoted, so the space does not end the input.
+				using (Transaction tr = db.TransactionManager.StartTransaction())
+				{
+					acadUtil.RenameLayout(tr, db, "Layout1", "Sheet 1");
+					tr.Commit();
+				}
 				Cad.Choose(f, 0x70);
 				f.butZoom.PerformClick();
-				Assert.StartsWith("Command: _.TILEMODE 0\r_.LAYOUT _S Layout1\r_.PSPACE _.ZOOM _W ", Cad.LastLog("Command: "));
+				Assert.StartsWith("Command: _.TILEMODE 0\r_.LAYOUT _S \"Sheet 1\"\r_.PSPACE _.ZOOM _W ", Cad.LastLog("Command: "));
 
 				// An entity of the xref, seen in the master: shifted by the xref's insertion point.
 				Cad.Choose(f, 0x40);

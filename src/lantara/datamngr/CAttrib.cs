@@ -63,9 +63,8 @@ namespace lantara.datamngr
 			isReadOnly = dm.IsReadOnlyAcadAtt(sName);
 			try
 			{
-				// A boxed int is tested with Equals(0). Other values are unboxed with exact-type
-				// casts, so a float stored as Double throws, and the catch then marks the value
-				// empty.
+				// A boxed int is tested with Equals(0). Other numbers are converted, so Int16,
+				// Int64 and Single values are compared by value.
 				if (oVal == null)
 					isEmpty = true;
 				else
@@ -76,8 +75,8 @@ namespace lantara.datamngr
 							break;
 						case false:
 							isEmpty = stortype == StorageType.String && textString == "" ||
-										stortype == StorageType.Double && (double)oValue == 0 ||
-										stortype == StorageType.Integer && (int)oValue == 0;
+										stortype == StorageType.Double && Convert.ToDouble(oValue) == 0 ||
+										stortype == StorageType.Integer && Convert.ToInt64(oValue) == 0;
 							break;
 					}
             }
@@ -137,6 +136,7 @@ namespace lantara.datamngr
 				{
 					oValue = prop.Value;
 					textString = su.ToString(oValue).TrimEnd();
+					type = GetType(oValue);
 				}
 				entType = EntType.DynamicAttribute;
 				prompt = prop.Description;
@@ -159,8 +159,10 @@ namespace lantara.datamngr
 				return dbText.TextString;
 
 			// Multiline attributes take their text from the underlying MText object.
-			if (pAttrib.IsMTextAttribute && pAttrib.MTextAttribute != null) // uses the underlying MText object (R2005 or later)
-				return pAttrib.MTextAttribute.Text;
+			if (pAttrib.IsMTextAttribute)
+				using (MText mText = pAttrib.MTextAttribute) // uses the underlying MText object (R2005 or later)
+					if (mText != null)
+						return mText.Text;
 
 			return pAttrib.TextString.TrimEnd();
 		}

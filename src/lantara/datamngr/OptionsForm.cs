@@ -55,7 +55,6 @@ namespace lantara.datamngr {
             // applied in the chosen culture.
             gc.SetLanguage();
             InitializeComponent();
-            InitStatus();
             // "grid" keeps only the grid tab and "main" keeps main plus grid. Any other value
             // keeps all three tabs.
             if (sPage == "grid") {
@@ -64,6 +63,7 @@ namespace lantara.datamngr {
             } else if (sPage == "main") {
 				tabsPanel.TabPages.Remove(tabCurTable);
             }
+            InitStatus();
         }
         private void InitStatus() {
             Option.RestoreWindowStatus(this, "OptionsForm");

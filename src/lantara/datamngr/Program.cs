@@ -24,8 +24,9 @@ namespace lantara.datamngr {
 
         [CommandMethod("eakl_datam_connect")]
         public void dataManConnect() {
-            dbConnectForm form = new dbConnectForm();
-            form.ShowDialog(null);
+            using (dbConnectForm form = new dbConnectForm()) {
+                form.ShowDialog(null);
+            }
         }
         [CommandMethod("eakl_datam")]
         public void dataManOpen() {

@@ -791,7 +791,8 @@ namespace lantara.datamngr
                 catch (System.Exception ex)
                 {
                     gc.DebugError(ex, "ReadDwgFile");
-                    // A failed read leaves the status text and wait cursor as they are.
+                    gc.DmStatus = "";
+                    System.Windows.Forms.Cursor.Current = oldCursor;
                     if (!pDb.IsDisposed)
                         pDb.Dispose();
                     return null;

@@ -203,6 +203,8 @@ namespace lantara.datamngr
 
 									bRet = true;
 								}
+								else if (pFieldWork != null)
+									pFieldWork.Dispose();
 							}
 						}
 
@@ -1029,7 +1031,8 @@ namespace lantara.datamngr
 							// caller's map with the value actually stored.
 							if (kvp.Key.StartsWith(acad.FormulaCategoryBlockStart))
 							{
-								bRet = SetProperty(pTran, pEnt, kvp.Key, ref strValue);
+								if (SetProperty(pTran, pEnt, kvp.Key, ref strValue))
+									bRet = true;
 								mapValues[kvp.Key] = strValue;
 							}
 
@@ -1054,7 +1057,8 @@ namespace lantara.datamngr
 											// skips the single separator character.
 											string strRegap = kvp.Key.Substring(acad.FormulaXData.Length + 1);
 
-											bRet = SetXData(pEnt, strRegap, kvp.Value);
+											if (SetXData(pEnt, strRegap, kvp.Value))
+												bRet = true;
 										}
 										else
 											gc.DebugMsg(" EMPTY REGAP par.Key=" + kvp.Key + " is invalid ");
@@ -1119,12 +1123,10 @@ namespace lantara.datamngr
 				lockDoc.Dispose();
 
 			// Only drawings that are not open in the editor are flagged as changed here.
-			// acDocTarget is always null inside this branch.
 			if (bRet && acDocTarget == null)
-			{
 				acad.ExtDwgChanged(pDb);
+			if (bRet && acDocTarget != null)
 				acad.UpdateScreen(acDocTarget);
-			}
 
 
 			gc.DebugMsg(" SetAttributes END bRet=" + bRet.ToString());
@@ -2007,8 +2009,7 @@ namespace lantara.datamngr
 							pline.Color = dlgBlockMark.Color;
 
 						// The marker stores the block's handle under the block-mark regapp. This
-						// is how GetBlockMarks finds it for MarkErase. Only model space is
-						// searched.
+						// is how GetBlockMarks finds it for MarkErase, in every layout.
 						SetXDataHandle(pline, dm.REGAPP_BLOCK_MARK, lHandle);
 
 						tr.Commit();
@@ -2255,6 +2256,7 @@ namespace lantara.datamngr
 			gc.LNDM();
 			gc.ProgressCreate(gc.DmForm);
 			gc.Progress.TotalFiles = pRows.Rows.Count;
+			bool bRet = false;
 
 			try
 			{
@@ -2295,6 +2297,7 @@ namespace lantara.datamngr
 						gc.Progress.PercInCurrentFile = 50 + 50 * iCounter / iCurrentCount;
 					}
 				}
+				bRet = true;
 			}
 			catch (System.Exception ex)
 			{
@@ -2303,7 +2306,7 @@ namespace lantara.datamngr
 
 			gc.ProgressDestroy();
 			acad.ExtDwgClear();
-			return false;
+			return bRet;
 		}
 
 		#endregion SELECTION
@@ -2486,8 +2489,8 @@ namespace lantara.datamngr
 					distXZoom = dSizeZoom / 100 * (maxMax[0] - minMax[0]);
 					distYZoom = dSizeZoom / 100 * (maxMax[1] - minMax[1]);
 				}
-				minMax = new Point3d(minMax[0] - distXZoom, minMax[1] - distYZoom, minMax[2]) + dIPD * Vector3d.XAxis;
-				maxMax = new Point3d(maxMax[0] + distXZoom, maxMax[1] + distYZoom, maxMax[2]) + dIPD * Vector3d.XAxis;
+				minMax = new Point3d(minMax[0] - distXZoom, minMax[1] - distYZoom, minMax[2]);
+				maxMax = new Point3d(maxMax[0] + distXZoom, maxMax[1] + distYZoom, maxMax[2]);
 				if (bZoomInsertPoint == true)
 				{
 					if (ed != null)
@@ -2642,12 +2645,12 @@ namespace lantara.datamngr
 			sMax = su.Double2StringPoint(max.X) + "," + su.Double2StringPoint(max.Y);
 			string sCommand = "";
 			// Model space needs TILEMODE 1. A named layout is switched to and paper space
-			// activated before zooming.
+			// activated before zooming; its name is quoted, as a space would end the input.
 			if (su.Equals(strLayout, "Model"))
 				sCommand = "_.TILEMODE 1\r";
 			else
 			if (!string.IsNullOrEmpty(strLayout))
-				sCommand = "_.TILEMODE 0\r_.LAYOUT _S " + strLayout + "\r_.PSPACE ";
+				sCommand = "_.TILEMODE 0\r_.LAYOUT _S \"" + strLayout + "\"\r_.PSPACE ";
 
 			sCommand += "_.ZOOM _W " + sMin + " " + sMax + "\r";
 
@@ -2760,14 +2763,19 @@ namespace lantara.datamngr
 					try
 					{
 						BlockTable bTable = (BlockTable)tr.GetObject(pDwgDB.BlockTableId, OpenMode.ForRead);
-						foreach (ObjectId objId in (BlockTableRecord)tr.GetObject(bTable[BlockTableRecord.ModelSpace], OpenMode.ForRead))
+						foreach (ObjectId btrId in bTable)
 						{
-							DBObject pObj = tr.GetObject(objId, OpenMode.ForRead, false, true);
-							if (pObj == null) continue;
+							BlockTableRecord pBTR = (BlockTableRecord)tr.GetObject(btrId, OpenMode.ForRead);
+							if (!pBTR.IsLayout) continue;
+							foreach (ObjectId objId in pBTR)
+							{
+								DBObject pObj = tr.GetObject(objId, OpenMode.ForRead, false, true);
+								if (pObj == null) continue;
 
-							if (lHandle != acadUtil.GetXDataHandle(pObj, strRegapp)) continue;
-							cRet.Add(pObj.ObjectId);
+								if (lHandle != acadUtil.GetXDataHandle(pObj, strRegapp)) continue;
+								cRet.Add(pObj.ObjectId);
 
+							}
 						}
 					}
 					catch (System.Exception ex)

@@ -478,7 +478,7 @@ namespace lantara.datamngr.Autocad {
             try {
                 if (!dic.ContainsKey(sKey))
                     dic.Add(sKey, sValue);
-                else if (!dic[sKey].Equals(sValue))
+                else if (!string.Equals(dic[sKey], sValue))
                     dic[sKey] = dm.VAL_VARIOUS;
             }
             catch { }
