@@ -3,7 +3,6 @@ using System;
 using Teigha.Runtime;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
-using Rec = Teigha.DatabaseServices.Record;
 
 
 namespace lantara.datamngr

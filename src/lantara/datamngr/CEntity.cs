@@ -3,7 +3,6 @@ using Teigha.DatabaseServices;
 using Teigha.Geometry;
 using Teigha.Colors;
 
-using Rec = Teigha.DatabaseServices.Record;
 
 namespace lantara.datamngr
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Teigha.Runtime;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
-using Rec = Teigha.DatabaseServices.Record;
 
 namespace lantara.datamngr
 {

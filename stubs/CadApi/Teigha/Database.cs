@@ -73,9 +73,6 @@ namespace Teigha.DatabaseServices
 		public IEnumerator GetEnumerator() => m_list.GetEnumerator();
 	}
 
-	// Named only by the plug-in's using aliases (Rec = ...Record); nothing of it is used.
-	public abstract class Record { }
-
 	public static class HostApplicationServices
 	{
 		public static Database WorkingDatabase { get; set; }
