@@ -65,7 +65,7 @@ namespace lantara.datamngr {
 						gc.DmForm = new dman.dmForm();
 	                    var ba = Bricscad.ApplicationServices.Application.AcadApplication as BricscadApp.AcadApplication;
 	                    if (ba != null) {
-	                        gc.DebugMsg("Pred ShowDialog aa.Caption="+ba.Caption+" HWND="+ba.HWND.ToString() +" ver="+ba.version);
+	                        gc.DebugMsg("Pred ShowDialog aa.Caption="+ba.Caption+" HWND="+ba.HWND.ToString() +" ver="+ba.Version);
 	                        // The host main window handle is wrapped so that the modeless dialog
 	                        // is owned by the CAD window.
 	                        Bricscad.ApplicationServices.Application.ShowModelessDialog(new WindowWrapper(ba.Application.HWND), gc.DmForm, true);

@@ -6,7 +6,7 @@ namespace BricscadApp
 	{
 		public string Caption { get; set; } = "CAD host stand-in";
 		public long HWND { get; set; }
-		public string version { get { return Bricscad.ApplicationServices.Application.Version.ToString(); } }
+		public string Version { get { return Bricscad.ApplicationServices.Application.Version.ToString(); } }
 		public AcadApplication Application { get { return this; } }
 		public AcadDocuments Documents { get; } = new AcadDocuments();
 	}
