@@ -629,7 +629,7 @@ namespace lantara.datamngr
 
 				string[] sPars = su.String2Array(sValue, "¤", 1);
 
-				ResultBuffer rb = new ResultBuffer(new TypedValue(1001, strRegap));
+				ResultBuffer rb = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, strRegap));
 				foreach (string sTV in sPars)
 				{
 					string[] sPar = su.String2Array(sTV, "|", 2);
@@ -738,8 +738,7 @@ namespace lantara.datamngr
 					while (iter.MoveNext())
 					{
 						TypedValue pXdataValue = (TypedValue)iter.Current;
-						// Group code 1005 is the xdata database handle.
-						if (pXdataValue.TypeCode == (int)DxfCode.Handle || pXdataValue.TypeCode == 1005)
+						if (pXdataValue.TypeCode == (int)DxfCode.Handle || pXdataValue.TypeCode == (int)DxfCode.ExtendedDataHandle)
 						{
 							return acadUtil.ObjectHandle2Long(pXdataValue.Value);
 						}
@@ -2203,7 +2202,7 @@ namespace lantara.datamngr
 			{
 				PromptSelectionOptions pso = new PromptSelectionOptions();
 				pso.MessageForAdding = "Select entities: ";
-				SelectionFilter filter = new SelectionFilter(new TypedValue[] { new TypedValue(0, "INSERT") });
+				SelectionFilter filter = new SelectionFilter(new TypedValue[] { new TypedValue((int)DxfCode.Start, "INSERT") });
 				PromptSelectionResult psr = ed.GetSelection(pso, filter);
 				if (psr.Status != PromptStatus.OK)
 					return cRet;
@@ -4365,7 +4364,7 @@ namespace lantara.datamngr
 				while (rbEnum.MoveNext())
 				{
 					TypedValue tVal = rbEnum.Current;
-					if (tVal.TypeCode == 1005)
+					if (tVal.TypeCode == (int)DxfCode.ExtendedDataHandle)
 					{
 						lHandle = acadUtil.ObjectHandle2Long(tVal.Value);
 						break;
@@ -4392,7 +4391,7 @@ namespace lantara.datamngr
 			while (rbEnum.MoveNext())
 			{
 				TypedValue tVal = rbEnum.Current;
-				if (tVal.TypeCode == 1005)
+				if (tVal.TypeCode == (int)DxfCode.ExtendedDataHandle)
 				{
 					lHandle = acadUtil.ObjectHandle2Long(tVal.Value);
 					break;
@@ -4415,9 +4414,9 @@ namespace lantara.datamngr
 
 				AddRegAppTableRecord(obj.Database, strRegap);
 
-				// The marker xdata is exactly the regapp name followed by one 1005 handle,
+				// The marker xdata is exactly the regapp name followed by one handle,
 				// replacing any existing xdata.
-				ResultBuffer rb = new ResultBuffer(new TypedValue(1001, strRegap), new TypedValue(1005, new Handle(lHandle)));
+				ResultBuffer rb = new ResultBuffer(new TypedValue((int)DxfCode.ExtendedDataRegAppName, strRegap), new TypedValue((int)DxfCode.ExtendedDataHandle, new Handle(lHandle)));
 
 				obj.XData = rb;
 				rb.Dispose();
