@@ -716,7 +716,7 @@ namespace lantara.datamngr
 				{
 					return (long)obj;
 				}
-				return Convert.ToInt64(obj.ToString(), 16); ;
+				return Convert.ToInt64(obj.ToString(), 16);
 			}
 			catch (System.Exception ex)
 			{
@@ -1342,7 +1342,6 @@ namespace lantara.datamngr
 						text.Height, text.WidthFactor, oblique, width,
 						false, false, false, false, false, styleTblRec.Name);
 
-					string strTest = text.TextString;
 					var strecord = style.LoadStyleRec;
 
 					// The extent is an estimate only: the height times ten wide and one height
@@ -2476,7 +2475,7 @@ namespace lantara.datamngr
 							}
 						}
 					}
-					catch { };
+					catch { }
 					// In insert-point mode only the first handle is used.
 					if (bZoomInsertPoint == true)
 						break;
@@ -2547,7 +2546,7 @@ namespace lantara.datamngr
 			double Y = (ext.MinPoint[1] + ext.MaxPoint[1]) / 2;
 			double Z = (ext.MinPoint[2] + ext.MaxPoint[2]) / 2;
 
-			return new Point3d(X, Y, Z); ;
+			return new Point3d(X, Y, Z);
 		}
 
 		private static Point3d Minimum(Point3d p1, Point3d p2)
@@ -2555,7 +2554,7 @@ namespace lantara.datamngr
 			double X = p1[0] < p2[0] ? p1[0] : p2[0];
 			double Y = p1[1] < p2[1] ? p1[1] : p2[1];
 			double Z = p1[2] < p2[2] ? p1[2] : p2[2];
-			return new Point3d(X, Y, Z); ;
+			return new Point3d(X, Y, Z);
 		}
 
 		private static Point3d Maximum(Point3d p1, Point3d p2)
@@ -2563,7 +2562,7 @@ namespace lantara.datamngr
 			double X = p1[0] > p2[0] ? p1[0] : p2[0];
 			double Y = p1[1] > p2[1] ? p1[1] : p2[1];
 			double Z = p1[2] > p2[2] ? p1[2] : p2[2];
-			return new Point3d(X, Y, Z); ;
+			return new Point3d(X, Y, Z);
 		}
 
 		public static Point3d GetXrefIP(string sFile, Database dbXref, ref double dScaleFactor)
@@ -2638,10 +2637,8 @@ namespace lantara.datamngr
 		{
 			// The window corners are written with su.Double2StringPoint, independent of the user's
 			// culture, because the command line parses these numbers.
-			string sMin = min.ToString().Substring(1, min.ToString().Length - 2);
-			string sMax = max.ToString().Substring(1, max.ToString().Length - 2);
-			sMin = su.Double2StringPoint(min.X) + "," + su.Double2StringPoint(min.Y);
-			sMax = su.Double2StringPoint(max.X) + "," + su.Double2StringPoint(max.Y);
+			string sMin = su.Double2StringPoint(min.X) + "," + su.Double2StringPoint(min.Y);
+			string sMax = su.Double2StringPoint(max.X) + "," + su.Double2StringPoint(max.Y);
 			string sCommand = "";
 			// Model space needs TILEMODE 1. A named layout is switched to and paper space
 			// activated before zooming; its name is quoted, as a space would end the input.
@@ -3078,7 +3075,6 @@ namespace lantara.datamngr
 				catch (System.Exception ex2)
 				{
 					gc.DebugErrorLog(ex2, "IsDynamicBlock druhy pokus ");
-					var tmp = pRef.DynamicBlockTableRecord;
 					if (pRef.DynamicBlockTableRecord.IsValid)
 						return true;
 				}
@@ -3330,7 +3326,6 @@ namespace lantara.datamngr
 							continue;
 						if (pScanDbInfo.IsLayerFilter && !su.VyhovujeMaska(pEnt.Layer, pScanDbInfo.LayerMask))
 							continue;
-						int iCurrentCount = pScanDbInfo.iValidEntity;
 
 						if (su.EqualsType(pEnt, typeof(BlockReference)))
 						{
@@ -3352,9 +3347,7 @@ namespace lantara.datamngr
 							// Anonymous blocks have names starting with '*'.
 							if (blockName[0] == '*' && !pScanDbInfo.ReadAnonymousBlocks) continue;
 							if (!TrebaCitat(blockName, pScanDbInfo)) continue;
-							CBlock pBlock = null;
-
-							pBlock = BlockRef2BlockObj(trans, pRef, pScanDbInfo);
+							CBlock pBlock = BlockRef2BlockObj(trans, pRef, pScanDbInfo);
 							if (pBlock != null)
 							{
 								pBlock.isEmpty = !bHasAttribs;
@@ -3609,7 +3602,6 @@ namespace lantara.datamngr
 				return null;
 			}
 
-			var tmpBtr = pBRef.BlockTableRecord;
 			if (pBRef.Database == null)
 			{
 				gc.DebugMsg("\n!!!BlockRef2BlockObj pBRef.BlockTableRecord == null || pBRef.Database == null ");
@@ -3892,7 +3884,7 @@ namespace lantara.datamngr
 							if (pScanInfo.ReadAttDefinition)
 								pAttrib.definition = AttribDef2AttribObj(attRef);
 
-						};
+						}
 
 					}
 					ClearList(listAtt);
@@ -4245,8 +4237,7 @@ namespace lantara.datamngr
 					strXrefPath = su.GetDirectoryName(acad.GetFileName(blkDef.Database)) + "\\" + Path.GetFileName(blkDef.PathName);
 					gc.DebugMsg("\n => strXrefPath = " + strXrefPath);
 				}
-				CExtDWG pExt = null;
-				pExt = acad.ExtDwgGet(strXrefPath);
+				CExtDWG pExt = acad.ExtDwgGet(strXrefPath);
 				// The cache of external drawings is consulted first, so a drawing that is already
 				// open is reused. Only when neither the cache nor the xref provides a database is
 				// the file opened directly.
@@ -4257,7 +4248,7 @@ namespace lantara.datamngr
 					if (dbXref == null)
 						return null;
 					pExt = acad.ExtDwgGet(dbXref);
-				};
+				}
 
 				if (pExt == null)
 				{
@@ -4355,8 +4346,7 @@ namespace lantara.datamngr
 		{
 			try
 			{
-				ResultBuffer xData = null;
-				xData = obj.GetXDataForApplication(strRegap);
+				ResultBuffer xData = obj.GetXDataForApplication(strRegap);
 				if (xData == null) return 0;
 
 				long lHandle = 0;

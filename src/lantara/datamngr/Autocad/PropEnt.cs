@@ -438,9 +438,9 @@ namespace lantara.datamngr.Autocad {
                 if (t.Length != 3) {
                     int ic = su.String2Int(cIndex);
                     if (ic == 0)
-                        return Color.FromColorIndex(ColorMethod.ByBlock, (short)0);
+                        return Color.FromColorIndex(ColorMethod.ByBlock, 0);
                     if (ic == 256)
-                        return Color.FromColorIndex(ColorMethod.ByLayer, (short)256);
+                        return Color.FromColorIndex(ColorMethod.ByLayer, 256);
                     return Color.FromColorIndex(ColorMethod.ByAci, (short)ic);
                 }
                 return Color.FromColor(System.Drawing.Color.FromArgb(su.String2Int(t[0]), su.String2Int(t[1]), su.String2Int(t[2])));
