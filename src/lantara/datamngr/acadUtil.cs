@@ -793,20 +793,20 @@ namespace lantara.datamngr
 		/// Vrati ID textoveho stylu podle jeho nazvu, pokud neexistuje, tak ObjectId.Null
 		/// </summary>
 		/// <param name="DB"></param>
-		/// <param name="LayerName"></param>
-		private static Teigha.DatabaseServices.ObjectId GetTextStyleId(Teigha.DatabaseServices.Database DB, string LayerName)
+		/// <param name="StyleName"></param>
+		private static Teigha.DatabaseServices.ObjectId GetTextStyleId(Teigha.DatabaseServices.Database DB, string StyleName)
 		{
-			ObjectId LayerId = ObjectId.Null;
+			ObjectId StyleId = ObjectId.Null;
 			try
 			{
-				if (DB == null) return LayerId;
+				if (DB == null) return StyleId;
 
 				using (Teigha.DatabaseServices.Transaction trans = DB.TransactionManager.StartTransaction())
 				{
-					TextStyleTable oLT = (TextStyleTable)(trans.GetObject(DB.TextStyleTableId, OpenMode.ForRead));
-					if (oLT != null)
+					TextStyleTable oST = (TextStyleTable)(trans.GetObject(DB.TextStyleTableId, OpenMode.ForRead));
+					if (oST != null)
 					{
-						if (oLT.Has(LayerName)) LayerId = oLT[LayerName];
+						if (oST.Has(StyleName)) StyleId = oST[StyleName];
 					}
 				}
 			}
@@ -814,7 +814,7 @@ namespace lantara.datamngr
 			{
 				gc.DebugError(ex, "GetTextStyleId");
 			}
-			return LayerId;
+			return StyleId;
 		}
 
 		/// <summary>
@@ -964,17 +964,17 @@ namespace lantara.datamngr
 
 				using (Transaction tr = db.TransactionManager.StartTransaction())
 				{
-					TextStyleTable lt = tr.GetObject(db.TextStyleTableId, OpenMode.ForRead) as TextStyleTable;
+					TextStyleTable st = tr.GetObject(db.TextStyleTableId, OpenMode.ForRead) as TextStyleTable;
 
-					if (lt == null)
+					if (st == null)
 						return cList;
 
-					TextStyleTableRecord ltr;
-					foreach (ObjectId pLayer in lt)
+					TextStyleTableRecord stRec;
+					foreach (ObjectId pStyle in st)
 					{
-						ltr = (TextStyleTableRecord)(tr.GetObject(pLayer, OpenMode.ForRead));
-						if (ltr != null)
-							cList.Add(ltr.Name);
+						stRec = (TextStyleTableRecord)(tr.GetObject(pStyle, OpenMode.ForRead));
+						if (stRec != null)
+							cList.Add(stRec.Name);
 					}
 				}
 			}
@@ -2371,9 +2371,9 @@ namespace lantara.datamngr
 				string sLayout = "";
 				Entity pEnt = null;
 				Database pDb = doc.Database;
-				Point3d ixrefPoint = Point3d.Origin;
+				Point3d pointXref = Point3d.Origin;
 
-				double dIPD = 1;
+				double dScaleFactor = 1;
 
 				double dSizeZoom = Option.GetGridDouble("ZoomSize");
 				bool bZoomInsertPoint = Option.GetGridBool("ZoomInsertPoint");
@@ -2399,9 +2399,9 @@ namespace lantara.datamngr
 				if (iTarget == 0)
 				{
 					pDb = acad.GetDatabase(acad.GetValidPathXref(multiRow.File));
-					ixrefPoint = GetXrefIP(multiRow.File, pDb, ref dIPD);
+					pointXref = GetXrefIP(multiRow.File, pDb, ref dScaleFactor);
 
-					gc.DebugMsg(" => pointXref = " + ixrefPoint.X + "," + ixrefPoint.Y);
+					gc.DebugMsg(" => pointXref = " + pointXref.X + "," + pointXref.Y);
 
 				}
 
@@ -2503,18 +2503,18 @@ namespace lantara.datamngr
 					}
 				}
 
-				if (dIPD != 1 && dIPD != 0)
+				if (dScaleFactor != 1 && dScaleFactor != 0)
 				{
-					minMax = minMax * dIPD;
-					maxMax = maxMax * dIPD;
+					minMax = minMax * dScaleFactor;
+					maxMax = maxMax * dScaleFactor;
 				}
 
 				// For an entity inside an xref, its coordinates are scaled and moved by the xref's
 				// insertion point so the window is in master coordinates.
-				if (ixrefPoint != Point3d.Origin)
+				if (pointXref != Point3d.Origin)
 				{
-					minMax = minMax + ixrefPoint.GetAsVector();
-					maxMax = maxMax + ixrefPoint.GetAsVector();
+					minMax = minMax + pointXref.GetAsVector();
+					maxMax = maxMax + pointXref.GetAsVector();
 				}
 
 				ZoomWin4(doc, sLayout, minMax, maxMax);
@@ -2839,13 +2839,13 @@ namespace lantara.datamngr
 												// for the xref name. Example: a mask "PLAN|DOOR*" is
 												// filtered by "PLAN". When neither character appears
 												// after position zero, every xref passes.
-												int dexList = pScanDbInfo.strBlockMask.IndexOf(dm.XREF_NAME_DELIMITER);
-												if (dexList <= 0) dexList = pScanDbInfo.strBlockMask.IndexOf('*');
-												if (dexList > 0)
+												int iPos = pScanDbInfo.strBlockMask.IndexOf(dm.XREF_NAME_DELIMITER);
+												if (iPos <= 0) iPos = pScanDbInfo.strBlockMask.IndexOf('*');
+												if (iPos > 0)
 												{
-													if (!su.VyhovujeMaska(pBTR.Name, pScanDbInfo.strBlockMask.Substring(0, dexList)))
+													if (!su.VyhovujeMaska(pBTR.Name, pScanDbInfo.strBlockMask.Substring(0, iPos)))
 													{
-														gc.DebugMsg("XReferencia " + pBTR.Name + " nevyhovuje maske " + pScanDbInfo.strBlockMask + " => " + pScanDbInfo.strBlockMask.Substring(0, dexList));
+														gc.DebugMsg("XReferencia " + pBTR.Name + " nevyhovuje maske " + pScanDbInfo.strBlockMask + " => " + pScanDbInfo.strBlockMask.Substring(0, iPos));
 														continue;
 													}
 													gc.DebugMsg("XReferencia " + pBTR.Name + " VYhovuje maske " + pScanDbInfo.strBlockMask);
@@ -2919,10 +2919,10 @@ namespace lantara.datamngr
 				if (trans != null && pBTR != null)
 					if (pBTR.IsLayout == true)
 					{
-						ObjectId btrId = pBTR.LayoutId;
-						if (btrId.IsNull) return "";
+						ObjectId layoutId = pBTR.LayoutId;
+						if (layoutId.IsNull) return "";
 
-						using (Layout layout = (Layout)trans.GetObject(btrId, OpenMode.ForRead))
+						using (Layout layout = (Layout)trans.GetObject(layoutId, OpenMode.ForRead))
 						{
 							strLayoutName = layout.LayoutName;
 						}
@@ -3853,36 +3853,36 @@ namespace lantara.datamngr
 					List<AttributeDefinition> listAtt = GetAttributeDefinitions(tr, pBTR);
 
 					CAttrib pAttrib;
-					foreach (AttributeDefinition attRef in listAtt)
+					foreach (AttributeDefinition attDef in listAtt)
 					{
-						if (attRef == null || string.IsNullOrEmpty(attRef.Tag))
+						if (attDef == null || string.IsNullOrEmpty(attDef.Tag))
 							continue;
 
-						pAttrib = acadUtil.GetAttrib(pAtribList, attRef.Tag);
+						pAttrib = acadUtil.GetAttrib(pAtribList, attDef.Tag);
 
 						// New entries are created only for attributes being read. Existing entries
 						// always get the prompt and constant value from the definition.
-						if (pScanInfo.ReadAtrib == true && (pScanInfo.ReadConstAttrib || !attRef.Constant))
+						if (pScanInfo.ReadAtrib == true && (pScanInfo.ReadConstAttrib || !attDef.Constant))
 						{
 							if (pAttrib == null)
 							{
-								pAttrib = new CAttrib(attRef);
+								pAttrib = new CAttrib(attDef);
 								pAtribList.Add(pAttrib);
 							}
 						}
 
 						if (pAttrib != null)
 						{
-							pAttrib.prompt = attRef.Prompt;
-							if (attRef.Constant)
+							pAttrib.prompt = attDef.Prompt;
+							if (attDef.Constant)
 							{
 								pAttrib.entType = EntType.ConstantAttribute;
-								pAttrib.textString = attRef.TextString;
+								pAttrib.textString = attDef.TextString;
 								pAttrib.oValue = pAttrib.textString;
 								pAttrib.isEmpty = string.IsNullOrEmpty(pAttrib.textString);
 							}
 							if (pScanInfo.ReadAttDefinition)
-								pAttrib.definition = AttribDef2AttribObj(attRef);
+								pAttrib.definition = AttribDef2AttribObj(attDef);
 
 						}
 
@@ -4471,9 +4471,9 @@ namespace lantara.datamngr
 					{
 						using (DBObject obj = tr.GetObject(oidRA, OpenMode.ForRead, false))
 						{
-							SymbolTableRecord ppp = obj as SymbolTableRecord;
-							if (ppp != null)
-								cRet.Add(ppp.Name);
+							SymbolTableRecord regApp = obj as SymbolTableRecord;
+							if (regApp != null)
+								cRet.Add(regApp.Name);
 						}
 					}
 				}
