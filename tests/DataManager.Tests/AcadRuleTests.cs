@@ -10,7 +10,7 @@ using Xunit;
 namespace lantara.datamngr.Tests
 {
 	/// <summary>
-	/// Rules of acad and acadUtil that the jobs rest on, on the example drawing.
+	/// Rules of acad and acadUtil, on the example drawing.
 	/// </summary>
 	public class AcadRuleTests
 	{

@@ -9,7 +9,7 @@ using Xunit;
 namespace lantara.datamngr.Tests
 {
 	/// <summary>
-	/// Jobs 6, 7 and 9: the properties, marks and options dialogs as the window opens them.
+	/// The properties, marks and options dialogs as the window opens them.
 	/// </summary>
 	public class DialogTests
 	{

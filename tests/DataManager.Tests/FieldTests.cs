@@ -7,8 +7,8 @@ using Xunit;
 namespace lantara.datamngr.Tests
 {
 	/// <summary>
-	/// Job 11: allowed values of a dynamic property, an attribute's field through the field
-	/// dialog, and the showFieldDialog command.
+	/// Allowed values of a dynamic property, an attribute's field through the field dialog, and the
+	/// showFieldDialog command.
 	/// </summary>
 	public class FieldTests
 	{

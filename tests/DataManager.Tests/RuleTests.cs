@@ -10,7 +10,7 @@ using Xunit;
 namespace lantara.datamngr.Tests
 {
 	/// <summary>
-	/// The first commit's own rules that the jobs rest on, each with the example its comment gives.
+	/// The plug-in's own rules, each with the example its comment gives.
 	/// </summary>
 	public class RuleTests
 	{

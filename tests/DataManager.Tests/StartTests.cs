@@ -7,7 +7,7 @@ using Xunit;
 namespace lantara.datamngr.Tests
 {
 	/// <summary>
-	/// Jobs 1 to 3: loading the plug-in, logging in and opening the data manager window.
+	/// Loading the plug-in, logging in and opening the data manager window.
 	/// </summary>
 	public class StartTests
 	{

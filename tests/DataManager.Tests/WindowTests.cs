@@ -10,7 +10,8 @@ using Xunit;
 namespace lantara.datamngr.Tests
 {
 	/// <summary>
-	/// Jobs 4, 5, 8 and 10, driving the data manager window on the example drawing.
+	/// Reading, writing, selecting, zooming and external drawings, driving the data manager window
+	/// on the example drawing.
 	/// </summary>
 	public class WindowTests
 	{
