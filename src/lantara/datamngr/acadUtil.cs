@@ -1876,12 +1876,12 @@ namespace lantara.datamngr
 							su.MessageWarning(string.Format(gc.S("Invalid_entity_with_handle_1"), lHandle));
 							return false;
 						}
-						Point3d min = new Point3d(0, 0, 0);
-						Point3d max = new Point3d(0, 0, 0);
-						Point3d pointPos = new Point3d(0, 0, 0);
-						Point3d pointPosOrig = new Point3d(0, 0, 0);
+						Point3d min = Point3d.Origin;
+						Point3d max = Point3d.Origin;
+						Point3d pointPos = Point3d.Origin;
+						Point3d pointPosOrig = Point3d.Origin;
 						Extents3d ext;
-						Vector3d normal = new Vector3d(0, 0, 1);
+						Vector3d normal = Vector3d.ZAxis;
 						ObjectId idBlock = pEnt.OwnerId;
 						double rot = 0;
 						// Size of the square drawn around the insertion point when
@@ -2495,11 +2495,11 @@ namespace lantara.datamngr
 					{
 						// In insert-point mode the window is converted from world coordinates to
 						// the current UCS, because ZOOM _W reads its points in the UCS.
-						double angle = ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Xaxis.GetAngleTo(new Vector3d(1, 0, 0));
+						double angle = ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Xaxis.GetAngleTo(Vector3d.XAxis);
 						minMax = minMax - ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Origin.GetAsVector();
 						maxMax = maxMax - ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Origin.GetAsVector();
-						minMax = minMax.RotateBy(-angle, ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Zaxis, new Point3d(0, 0, 0));
-						maxMax = maxMax.RotateBy(-angle, ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Zaxis, new Point3d(0, 0, 0));
+						minMax = minMax.RotateBy(-angle, ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Zaxis, Point3d.Origin);
+						maxMax = maxMax.RotateBy(-angle, ed.CurrentUserCoordinateSystem.CoordinateSystem3d.Zaxis, Point3d.Origin);
 					}
 				}
 
